@@ -77,7 +77,7 @@ namespace OrganizadorDeArquivos
             // Styles, fonts and the error handler are added only on the first call.
             if (app.Resources.MergedDictionaries.Count == 0)
             {
-                app.Resources.MergedDictionaries.Add(Recursos.Xaml("Estilos.xaml"));
+                app.Resources.MergedDictionaries.Add((ResourceDictionary)Recursos.Xaml("Estilos.xaml"));
                 Fontes.Aplicar(app.Resources);
                 app.DispatcherUnhandledException += (s, e) =>
                 {
@@ -119,7 +119,7 @@ namespace OrganizadorDeArquivos
                 Resultado volta = Executor.Desfazer(Executor.Ler(r.Historico));
                 var texto = new System.Text.StringBuilder(Textos.Plural(volta.Movidos, "item voltou", "itens voltaram") + " para o lugar de antes.");
                 Textos.AdicionarErros(texto, volta.Erros, "Não consegui devolver");
-                Dialogo.Mostrar(null, "Desfeito", texto.ToString(), volta.Erros.Count > 0 ? TipoAviso.Atencao : TipoAviso.Informacao, "OK");
+                Dialogo.Mostrar(null, "Desfeito", texto.ToString(), volta.Erros.Count > 0 ? TipoAviso.Atencao : TipoAviso.Info, "OK");
             }
             // "OK" and "Desfazer" both end the program. Only the open button leads to the window.
             return escolha == "Abrir o SELSATIX Organiza";
