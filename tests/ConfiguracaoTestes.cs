@@ -8,6 +8,8 @@ namespace OrganizadorDeArquivos.Testes
 {
     public class ConfiguracaoTestes : Temporaria
     {
+        static object[] Valores(Configuracao cfg) => new object[] { cfg.Pasta, cfg.Modo, cfg.IncluirPastas, cfg.SemCategoriaParaOutros };
+
         [Fact]
         public void ConfiguracaoSalvaVoltaIgual()
         {
@@ -15,18 +17,18 @@ namespace OrganizadorDeArquivos.Testes
 
             Configuracao cfg = Configuracao.Carregar();
 
-            Assert.Equal(new object[] { "downloads", Modo.Letra, true, false }, new object[] { cfg.Pasta, cfg.Modo, cfg.IncluirPastas, cfg.SemCategoriaParaOutros });
+            Assert.Equal(new object[] { "downloads", Modo.Letra, true, false }, Valores(cfg));
         }
 
         [Fact]
         public void ConfiguracaoSemArquivoOuComLixoFicaNoPadrao()
         {
             Configuracao cfg = Configuracao.Carregar();
-            Assert.Equal(new object[] { "desktop", Modo.Tipo, false, true }, new object[] { cfg.Pasta, cfg.Modo, cfg.IncluirPastas, cfg.SemCategoriaParaOutros });
+            Assert.Equal(new object[] { "desktop", Modo.Tipo, false, true }, Valores(cfg));
 
             File.WriteAllLines(Path.Combine(Locais.PastaDados, "config.txt"), new[] { "pasta =  /dados/obra ", "modo=99", "cor=azul", "incluirPastas = 1" });
             cfg = Configuracao.Carregar();
-            Assert.Equal(new object[] { "/dados/obra", Modo.Tipo, true, true }, new object[] { cfg.Pasta, cfg.Modo, cfg.IncluirPastas, cfg.SemCategoriaParaOutros });
+            Assert.Equal(new object[] { "/dados/obra", Modo.Tipo, true, true }, Valores(cfg));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace OrganizadorDeArquivos.Testes
         }
 
         static Plano Planejar(string pasta, Configuracao cfg = null) =>
-            Planejador.Planejar(pasta, cfg ?? new Configuracao { SemCategoriaParaOutros = true }, Categorias.Padrao());
+            Planejador.Planejar(pasta, cfg ?? new Configuracao(), Categorias.Padrao());
 
         [Fact]
         public void OrganizarMoveEGravaOHistorico()
