@@ -187,20 +187,20 @@ namespace OrganizadorDeArquivos
             for (int tentativa = 0; tentativa < 50 && pendentes.Count > 0; tentativa++)
             {
                 if (tentativa > 0) System.Threading.Thread.Sleep(100);
-                pendentes = pendentes.Where(p => !TentarApagar(p)).ToList();
+                pendentes = pendentes.Where(p => !TentarApagar(p, pendentes)).ToList();
             }
         }
 
         /// <summary>True quando não vale tentar de novo: a pasta foi apagada, já não existe ou tem conteúdo do usuário.</summary>
-        private static bool TentarApagar(string pasta)
+        private static bool TentarApagar(string pasta, List<string> pendentes)
         {
             try
             {
                 if (!Directory.Exists(pasta)) return true;
-                // Se só há arquivos .tmp, algum programa ainda pode apagá-los: vale esperar.
-                // Qualquer outra coisa é do usuário e a pasta fica.
+                // Se só há arquivos .tmp ou pastas que ainda esperam a vez nesta lista, elas
+                // podem sumir: vale esperar. Qualquer outra coisa é do usuário e a pasta fica.
                 List<string> itens = Directory.EnumerateFileSystemEntries(pasta).ToList();
-                if (itens.Count > 0) return !itens.All(p => p.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase));
+                if (itens.Count > 0) return !itens.All(p => p.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase) || pendentes.Any(q => Locais.Mesma(p, q)));
                 Directory.Delete(pasta);
                 return true;
             }

@@ -163,13 +163,13 @@ namespace OrganizadorDeArquivos
         /// </summary>
         public static Window Criar(Window dono, string titulo, string mensagem, TipoAviso tipo, string[] botoes, Action<string> escolheu)
         {
-            // ShowInTaskbar is on only when there is no owner, so an ownerless dialog can still be
-            // found on the taskbar.
+            // ShowInTaskbar is on only when there is no owner (none given, or one not loaded yet,
+            // which is not set below), so an ownerless dialog can still be found on the taskbar.
             Window janela = new Window
             {
                 Title = Marca.Nome, Width = 560, SizeToContent = SizeToContent.Height,
                 ResizeMode = ResizeMode.NoResize, Background = Recursos.Pincel("#121216"), FontSize = 13,
-                UseLayoutRounding = true, ShowInTaskbar = dono == null, WindowStartupLocation = WindowStartupLocation.CenterScreen
+                UseLayoutRounding = true, ShowInTaskbar = dono == null || !dono.IsLoaded, WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
             janela.SetResourceReference(Control.FontFamilyProperty, "FonteUI");
             janela.SetResourceReference(Control.ForegroundProperty, "Texto");
