@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
-using Windows = System.Windows;
 
 namespace OrganizadorDeArquivos
 {
@@ -266,7 +265,7 @@ namespace OrganizadorDeArquivos
 
             // Pastas: por tipo na ordem da lista de categorias ("Outros" por último); por data, mais novas primeiro;
             // por tamanho, na ordem dos tamanhos; por nome, alfabética.
-            IEnumerable<System.Linq.IGrouping<string, ItemPlano>> ordenados;
+            IEnumerable<IGrouping<string, ItemPlano>> ordenados;
             switch (p.Modo)
             {
                 case Modo.Tipo: ordenados = grupos.OrderBy(g => OrdemCategoria(g.Key)); break;
@@ -282,16 +281,15 @@ namespace OrganizadorDeArquivos
             int cor = 0;
             foreach (var g in ordenados)
             {
-                Windows.Media.Brush cor2 = CorDoGrupo(g.Key, cor++);
-                bool exige = Directory.Exists(Path.Combine(p.Raiz, g.Key));
-                cartoes.Add(NovoCartao("VAI PARA A PASTA", g.Key, exige ? "Já existe: os arquivos entram nela." : "Pasta nova, criada na hora.",
-                    IconeDoGrupo(p.Modo, g.Key), cor2, g.Select(i => new Linha { Texto = NomeVisivel(i), Dica = i.Nome }).ToList()));
+                bool jaExiste = Directory.Exists(Path.Combine(p.Raiz, g.Key));
+                cartoes.Add(NovoCartao(Cartao.RotuloVai, g.Key, jaExiste ? "Já existe: os arquivos entram nela." : "Pasta nova, criada na hora.",
+                    IconeDoGrupo(p.Modo, g.Key), CorDoGrupo(g.Key, cor++), g.Select(i => new Linha { Texto = NomeVisivel(i), Dica = i.Nome }).ToList()));
             }
 
             // Cards for items that stay are grouped by reason, in order of first appearance. The
             // reason itself is the card title.
             foreach (var g in p.Ficam.GroupBy(i => i.Motivo))
-                cartoes.Add(NovoCartao("FICAM ONDE ESTÃO", g.Key, Planejador.Explicar(g.Key),
+                cartoes.Add(NovoCartao(Cartao.RotuloFica, g.Key, Planejador.Explicar(g.Key),
                     IconeFica, Recursos.Pincel("#9A9AA2"), g.Select(i => new Linha { Texto = NomeVisivel(i), Dica = i.Nome }).ToList()));
 
             return cartoes;
@@ -310,7 +308,7 @@ namespace OrganizadorDeArquivos
             cartoes.Tag = Math.Floor((disponivel / colunas - 12) * dpi) / dpi;
         }
 
-        private static Cartao NovoCartao(string rotulo, string titulo, string subtitulo, string icone, Windows.Media.Brush cor, List<Linha> linhas)
+        private static Cartao NovoCartao(string rotulo, string titulo, string subtitulo, string icone, Brush cor, List<Linha> linhas)
         {
             var c = new Cartao
             {
@@ -352,7 +350,7 @@ namespace OrganizadorDeArquivos
         private static readonly string[] Paleta =
             { "#5CC0C4", "#5AA9FF", "#E05260", "#A87FE6", "#5BD17A", "#F06EAA", "#9FB4C7", "#B5E06A", "#C7A27A" };
 
-        private static Windows.Media.Brush CorDoGrupo(string nome, int indice)
+        private static Brush CorDoGrupo(string nome, int indice)
         {
             if (nome == "Outros") return Recursos.Pincel("#B4B4BC");
             if (nome == "Pastas") return Recursos.Pincel("#3F9EA2");
@@ -389,10 +387,10 @@ namespace OrganizadorDeArquivos
         }
 
         /// <summary>Brochinha mais clara da mesma cor, para o degrade do ícone.</summary>
-        private static Windows.Media.Brush Clarear(Windows.Media.Brush b)
+        private static Brush Clarear(Brush b)
         {
             // The cast requires a SolidColorBrush; any other brush throws InvalidCastException.
-            return Recursos.Tingir(((System.Windows.Media.SolidColorBrush)b).Color, 36);
+            return Recursos.Tingir(((SolidColorBrush)b).Color, 36);
         }
 
         /// <summary>Atalhos (.lnk e .url) aparecem sem a extensão, como no Windows.</summary>
