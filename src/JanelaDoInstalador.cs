@@ -11,7 +11,7 @@ namespace OrganizadorDeArquivos
         public readonly System.Windows.Window Janela;
         private readonly bool atualizacao;
         private readonly CheckBox chkAreaDeTrabalho, chkDownloads, chkAbrir;
-        private readonly System.Windows.Controls.Button btPrincipal, btCancelar;
+        private readonly Button btPrincipal, btCancelar;
         private readonly TextBlock txtStatus;
         private bool trabalhando, instalou;
 
@@ -26,8 +26,8 @@ namespace OrganizadorDeArquivos
             chkAreaDeTrabalho = (CheckBox)Janela.FindName("ChkAreaDeTrabalho");
             chkDownloads = (CheckBox)Janela.FindName("ChkDownloads");
             chkAbrir = (CheckBox)Janela.FindName("ChkAbrir");
-            btPrincipal = (System.Windows.Controls.Button)Janela.FindName("BtPrincipal");
-            btCancelar = (System.Windows.Controls.Button)Janela.FindName("BtCancelar");
+            btPrincipal = (Button)Janela.FindName("BtPrincipal");
+            btCancelar = (Button)Janela.FindName("BtCancelar");
             txtStatus = (TextBlock)Janela.FindName("TxtStatus");
 
             // When foto is true, the window always behaves as a fresh install, even if
@@ -107,7 +107,7 @@ namespace OrganizadorDeArquivos
                 // If the failure surfaced through reflection, show the inner exception's message
                 // instead of the generic wrapper text.
                 var msg = erro is TargetInvocationException && erro.InnerException != null ? erro.InnerException : erro;
-                Dialogo.Mostrar(Janela, atualizacao ? "Não deu para atualizar" : "Não deu para instalar", msg.Message, TipoAviso.Atencao, new[] { "OK" });
+                Dialogo.Mostrar(Janela, atualizacao ? "Não deu para atualizar" : "Não deu para instalar", msg.Message, TipoAviso.Atencao, "OK");
                 return;
             }
             Codigo = 0;

@@ -119,14 +119,14 @@ namespace OrganizadorDeArquivos
         public static object Xaml(string nome)
         {
             using (Stream s = typeof(Recursos).Assembly.GetManifestResourceStream(nome))
-                return System.Windows.Markup.XamlReader.Load(s);
+                return XamlReader.Load(s);
         }
 
         public static Brush Pincel(string hex)
         {
             // Freezing makes the brush read-only, so it can be shared and reused without change
             // tracking.
-            SolidColorBrush pincel = (SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFrom(hex);
+            SolidColorBrush pincel = (SolidColorBrush)new BrushConverter().ConvertFrom(hex);
             pincel.Freeze();
             return pincel;
         }
