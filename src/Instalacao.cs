@@ -281,7 +281,7 @@ namespace OrganizadorDeArquivos
                     if (!Directory.Exists(pastaAt)) continue;
                     // Only entries named "nl-organiza.*" are removed. State of other products in
                     // the same folder stays.
-                    foreach (string sis in Directory.GetFiles(pastaAt, "nl-organiza.*")) Apagar(sis);
+                    foreach (string arquivo in Directory.GetFiles(pastaAt, "nl-organiza.*")) Apagar(arquivo);
                     foreach (string dir in Directory.GetDirectories(pastaAt, "nl-organiza.*"))
                         try { Directory.Delete(dir, true); } catch (Exception) { }
                 }

@@ -106,11 +106,11 @@ namespace OrganizadorDeArquivos
             // With nothing to move, the window opens only if the user picks that button.
             if (plano.Mover.Count == 0)
                 return Dialogo.Mostrar(null, "Já está tudo arrumado!", "Não há nada para organizar em \"" + nome + "\".",
-                           TipoAviso.Sucesso, "OK", "Abrir o SELSATIX Organiza") == "Abrir o SELSATIX Organiza";
+                           TipoAviso.Sucesso, "OK", Marca.BotaoAbrir) == Marca.BotaoAbrir;
 
             Resultado r = Executor.Organizar(plano);
             // Undo is offered only when something was actually moved.
-            string[] botoes = r.Movidos > 0 ? new[] { "OK", "Desfazer", "Abrir o SELSATIX Organiza" } : new[] { "OK", "Abrir o SELSATIX Organiza" };
+            string[] botoes = r.Movidos > 0 ? new[] { "OK", "Desfazer", Marca.BotaoAbrir } : new[] { "OK", Marca.BotaoAbrir };
             string escolha = Dialogo.Mostrar(null, Textos.TituloOrganizacao(r, nome),
                 Textos.ResumoOrganizacao(r, nome), r.Erros.Count > 0 ? TipoAviso.Atencao : TipoAviso.Sucesso, botoes);
 
@@ -122,7 +122,7 @@ namespace OrganizadorDeArquivos
                 Dialogo.Mostrar(null, "Desfeito", texto.ToString(), volta.Erros.Count > 0 ? TipoAviso.Atencao : TipoAviso.Info, "OK");
             }
             // "OK" and "Desfazer" both end the program. Only the open button leads to the window.
-            return escolha == "Abrir o SELSATIX Organiza";
+            return escolha == Marca.BotaoAbrir;
         }
     }
 }
