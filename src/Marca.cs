@@ -163,21 +163,20 @@ namespace OrganizadorDeArquivos
         /// </summary>
         public static Window Criar(Window dono, string titulo, string mensagem, TipoAviso tipo, string[] botoes, Action<string> escolheu)
         {
-            // ShowInTaskbar is on only when there is no owner (none given, or one not loaded yet,
-            // which is not set below), so an ownerless dialog can still be found on the taskbar.
             Window janela = new Window
             {
                 Title = Marca.Nome, Width = 560, SizeToContent = SizeToContent.Height,
                 ResizeMode = ResizeMode.NoResize, Background = Recursos.Pincel("#121216"), FontSize = 13,
-                UseLayoutRounding = true, ShowInTaskbar = dono == null || !dono.IsLoaded, WindowStartupLocation = WindowStartupLocation.CenterScreen
+                UseLayoutRounding = true, WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
             janela.SetResourceReference(Control.FontFamilyProperty, "FonteUI");
             janela.SetResourceReference(Control.ForegroundProperty, "Texto");
             TextOptions.SetTextFormattingMode(janela, TextFormattingMode.Display);
             BarraEscura.Aplicar(janela);
             // WPF refuses an Owner that has not been shown yet, so an unloaded owner falls back to
-            // centering on screen.
-            if (dono != null && dono.IsLoaded) { janela.Owner = dono; janela.WindowStartupLocation = WindowStartupLocation.CenterOwner; }
+            // centering on screen. Only a dialog with an owner leaves the taskbar, so an ownerless
+            // one can still be found there.
+            if (dono != null && dono.IsLoaded) { janela.Owner = dono; janela.ShowInTaskbar = false; janela.WindowStartupLocation = WindowStartupLocation.CenterOwner; }
 
             // These defaults apply to any TipoAviso value not matched below.
             string glifo = "\uE946"; string cor = "#5CC0C4";
